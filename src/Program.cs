@@ -2,7 +2,7 @@
  * Applies a downloaded update, but only when started with at least one argument; the argument
  * values themselves are never read. It checks that the update subfolder exists under the
  * application's base directory, has CopyFileUtil copy its contents over the base directory, and
- * then deletes the subfolder whether or not the copy succeeded. On failure it prints a message and
+ * then deletes the subfolder only if the copy succeeded. On failure it prints a message and
  * waits for a key. Otherwise it starts the main executable.
  */
 using System;
@@ -43,14 +43,15 @@ namespace update
             // 将下载下来的文件全部复制到原始目录
             var success = CopyFileUtil.doCopyFiles(sourceFolder, targetFolder);
 
-            // 删除下载目录(即update)
-            System.IO.Directory.Delete(AppDomain.CurrentDomain.BaseDirectory + SourceFolder, true);
+            // 删除下载目录(即update)，复制失败时保留以便重试
+            if (success)
+                System.IO.Directory.Delete(AppDomain.CurrentDomain.BaseDirectory + SourceFolder, true);
 
             //失败提示并结束
             if (!success)
             {
-                // The update folder is already gone here, so any files overwritten before the
-                // error stay replaced.
+                // The update folder is kept, so the update can be tried again; any files
+                // overwritten before the error stay replaced until then.
                 Console.WriteLine("文件更新失败");
                 // Keeps the console open until a key is pressed, so the message can be read.
                 Console.ReadKey();

@@ -93,7 +93,7 @@ namespace update.Tests
             Assert.True(watch.Elapsed >= TimeSpan.FromSeconds(15), "three tries wait 5 s each");
             Assert.Contains(Path.Combine(app, "data"), output);
             Assert.Contains("文件更新失败", output);
-            Assert.False(Directory.Exists(updateFolder));
+            Assert.Equal("new", File.ReadAllText(Path.Combine(updateFolder, "readme.txt")));
         }
     }
 }
