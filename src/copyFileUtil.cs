@@ -13,8 +13,8 @@ namespace update
 {
     class CopyFileUtil
     {
-        public static readonly string Path01 = @"/";
-        public static readonly string Path02 = @"\";
+        public static readonly string Slash = @"/";
+        public static readonly string Backslash = @"\";
 
         public static bool doCopyFiles(string sourceFolder, string targetFolder)
         {
@@ -99,7 +99,7 @@ namespace update
             var res = "";
             // Joins the parts with a forward slash and no trimming, so start "C:\app\" and name
             // "a.dll" give "C:\app\/a.dll".
-            res = start + Path01 + name;
+            res = start + Slash + name;
             return res;
         }
     }
