@@ -96,11 +96,9 @@ namespace update
         //生成正确的路径
         public static string genPath(string start, string name)
         {
-            var res = "";
             // Joins the parts with a forward slash and no trimming, so start "C:\app\" and name
             // "a.dll" give "C:\app\/a.dll".
-            res = start + Slash + name;
-            return res;
+            return start + Slash + name;
         }
     }
 }
