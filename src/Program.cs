@@ -6,7 +6,6 @@
  * waits for a key. Otherwise it starts the main executable.
  */
 using System;
-using update;
 
 namespace update
 {
