@@ -44,7 +44,7 @@ namespace update
 
             // 删除下载目录(即update)，复制失败时保留以便重试
             if (success)
-                System.IO.Directory.Delete(AppDomain.CurrentDomain.BaseDirectory + SourceFolder, true);
+                System.IO.Directory.Delete(sourceFolder, true);
 
             //失败提示并结束
             if (!success)
